@@ -3,9 +3,8 @@ using UnityEngine;
 
 namespace BackupSquad
 {
-    public class ChefComponent : MonoBehaviour
+    public partial class ChefComponent : MonoBehaviour
     {
-        public bool isBoosted;
         public void Awake()
         {
             isBoosted = false;

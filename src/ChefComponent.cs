@@ -5,7 +5,7 @@ namespace BackupSquad
 	/// <summary>
 	/// isBoosted is set by ChefSpecial and used up by the next boosted move.
 	/// </summary>
-	public class ChefComponent : MonoBehaviour
+	public partial class ChefComponent : MonoBehaviour
 	{
 		public bool isBoosted;
 	}
