@@ -376,7 +376,7 @@ namespace BackupSquad
 				// A zero-damage goo blast every third authority tick slows anything close ahead.
 				if ((blastTimer >= 2) && base.isAuthority)
                 {
-					blastTimer = 0;
+					blastTimer = -1;
 					new BlastAttack
 					{
 						attacker = base.gameObject,

@@ -66,6 +66,11 @@ namespace BackupSquad.Tests
             return 1 + StepsUntil(() => Idle(slot.GetComponent<CharacterBody>()));
         }
 
+        /// <summary>A state or timer of the given length, started on the first step, ends within these steps.</summary>
+        protected static void AssertTakes(float seconds, int steps) => Assert.InRange(steps, (int)Math.Ceiling(seconds * 60) - 1, (int)Math.Ceiling(seconds * 60) + 2);
+
+        protected static SkillLocator Slots(CharacterBody body) => body.GetComponent<SkillLocator>();
+
         protected static List<T> Records<T>() => GameStandIn.records.OfType<T>().ToList();
 
         protected static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-3f, $"expected {expected}, got {actual}");
