@@ -23,6 +23,7 @@ foreach (SurvivorDef survivor in SurvivorCatalog.survivorDefs)
     SkillLocator locator = body.GetComponent<SkillLocator>();
     foreach (GenericSkill slot in new[] { locator.primary, locator.secondary, locator.utility, locator.special })
     {
+        // Each slot starts with the body at rest at the origin and an empty record.
         GameStandIn.records.Clear();
         body.transform.position = Vector3.zero;
         body.GetComponent<CharacterMotor>().velocity = Vector3.zero;
