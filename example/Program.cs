@@ -29,7 +29,7 @@ foreach (SurvivorDef survivor in SurvivorCatalog.survivorDefs)
         body.GetComponent<CharacterMotor>().velocity = Vector3.zero;
         slot.ExecuteIfReady();
         StandIn.Step(90);
-        Console.WriteLine($"-- {slot.skillDef.skillNameToken}: state now {body.GetComponent<EntityStateMachine>().state.GetType().Name}, target health {target.GetComponent<HealthComponent>().health:F1}");
+        Console.WriteLine($"-- {slot.skillDef.skillNameToken}: stocks {locator.primary.stock}/{locator.secondary.stock}/{locator.utility.stock}/{locator.special.stock}, Slow80 x{body.GetBuffCount(RoR2Content.Buffs.Slow80)}, target health {target.GetComponent<HealthComponent>().health:F1}");
         foreach (object record in GameStandIn.records)
             Console.WriteLine("   " + record);
     }

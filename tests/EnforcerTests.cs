@@ -159,6 +159,7 @@ namespace BackupSquad.Tests
             GameObject cube = body.GetComponent<EnforcerComponent>().GetFieldValue<GameObject>("myShield");
             Assert.True(cube.activeSelf);
             Assert.Equal(LayerIndex.noCollision.intVal, cube.layer);
+            Assert.Equal(0.01f, cube.transform.localScale.z);
             Material material = cube.GetComponent<MeshRenderer>().material;
             Texture2D texture = Assert.IsType<Texture2D>(material.mainTexture);
             Assert.Same(texture, material.GetTexture("MyShieldTexture"));
