@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace EntityStates
 {
-    public enum InterruptPriority { Any, Skill, PrioritySkill, Pain, Stun, Frozen, Vehicle, Death }
+    public enum InterruptPriority { Any, Skill, PrioritySkill, Stun, Vehicle }
 
     public struct SerializableEntityStateType
     {

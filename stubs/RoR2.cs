@@ -232,7 +232,7 @@ namespace RoR2
         public Ray GetAimRay() => new Ray(GetComponent<CharacterBody>().aimOriginTransform.position, aimDirection);
     }
 
-    public enum TeamIndex { None = -1, Neutral, Player, Monster, Lunar }
+    public enum TeamIndex { Neutral, Player, Monster, Lunar }
 
     public class TeamComponent : MonoBehaviour
     {
@@ -325,7 +325,7 @@ namespace RoR2
 
     public class BlastAttack
     {
-        public enum FalloffModel { None, Linear, SweetSpot }
+        public enum FalloffModel { None }
 
         public struct Result
         {
@@ -362,7 +362,7 @@ namespace RoR2
 
     public class BulletAttack
     {
-        public enum FalloffModel { None, DefaultBullet, Buckshot }
+        public enum FalloffModel { None }
 
         public GameObject owner, weapon, tracerEffectPrefab, hitEffectPrefab;
         public Vector3 origin, aimVector;

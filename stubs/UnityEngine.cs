@@ -273,7 +273,7 @@ namespace UnityEngine
     }
 
     public enum TextureFormat { ARGB32, RGBA32 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Point, Trilinear }
     public enum TextureWrapMode { Repeat, Clamp }
 
     public class Texture : Object
