@@ -15,6 +15,7 @@ namespace BackupSquad
     /// </summary>
     public class ChefPrimary : BaseState
     {
+		private static GameObject cleaverPrefab;
 		private bool hasAttacked;
 		private readonly float totalDuration = 0.45f;
 		private float duration;
@@ -43,24 +44,29 @@ namespace BackupSquad
 			if (base.isAuthority && base.fixedAge >= this.duration * 0.5f && !this.hasAttacked)
             {
 				hasAttacked = true;
-				// The sawmerang prefab is cloned again on every throw before its tuning is
-				// changed.
-				GameObject sawmerang = Prefabs.InstantiateClone(Resources.Load<GameObject>("prefabs/projectiles/sawmerang"), "Prefabs/Projectiles/ChefCleaver");
+				// The sawmerang prefab is cloned and tuned on the first throw only; later throws
+				// reuse that clone.
+				GameObject sawmerang = cleaverPrefab;
+				if (!sawmerang)
+				{
+					sawmerang = Prefabs.InstantiateClone(Resources.Load<GameObject>("prefabs/projectiles/sawmerang"), "Prefabs/Projectiles/ChefCleaver");
 
-				sawmerang.GetComponent<BoomerangProjectile>().travelSpeed = 175;
-				sawmerang.GetComponent<BoomerangProjectile>().transitionDuration = 1f;
-				sawmerang.GetComponent<BoomerangProjectile>().charge = 0.75f;
-				sawmerang.GetComponent<BoomerangProjectile>().distanceMultiplier = 0.1f;
+					sawmerang.GetComponent<BoomerangProjectile>().travelSpeed = 175;
+					sawmerang.GetComponent<BoomerangProjectile>().transitionDuration = 1f;
+					sawmerang.GetComponent<BoomerangProjectile>().charge = 0.75f;
+					sawmerang.GetComponent<BoomerangProjectile>().distanceMultiplier = 0.1f;
 
 
 
-				sawmerang.GetComponent<ProjectileDotZone>().damageCoefficient = 0.03f;
-				// The overlap hit rate and reset interval set how often one cleaver can hit the
-				// same target while it is out.
-				sawmerang.GetComponent<ProjectileOverlapAttack>().fireFrequency = 60f;
+					sawmerang.GetComponent<ProjectileDotZone>().damageCoefficient = 0.03f;
+					// The overlap hit rate and reset interval set how often one cleaver can hit the
+					// same target while it is out.
+					sawmerang.GetComponent<ProjectileOverlapAttack>().fireFrequency = 60f;
 
-				sawmerang.GetComponent<ProjectileOverlapAttack>().damageCoefficient = 1.75f;
-				sawmerang.GetComponent<ProjectileOverlapAttack>().resetInterval = 5;
+					sawmerang.GetComponent<ProjectileOverlapAttack>().damageCoefficient = 1.75f;
+					sawmerang.GetComponent<ProjectileOverlapAttack>().resetInterval = 5;
+					cleaverPrefab = sawmerang;
+				}
 
 			
 
@@ -283,6 +289,7 @@ namespace BackupSquad
 		private bool wasBoosted;
 		private Vector3 baseTransform;
 		private Vector3 newTransform;
+		private RoR2.CharacterBody.BodyFlags baseFlags;
 		public override void OnEnter()
         {
             base.OnEnter();
@@ -348,7 +355,9 @@ namespace BackupSquad
 				// raised by 1, so the launch always goes upward.
 				base.characterMotor.velocity.y = Mathf.Clamp(base.characterMotor.velocity.y, 0f, 5f * this.moveSpeedStat) + 1;
 			}
-			// Fall-damage and execute immunity are added for the dash.
+			// Fall-damage and execute immunity are added for the dash; OnExit puts back the flags
+			// saved here.
+			baseFlags = base.characterBody.bodyFlags;
 			base.characterBody.bodyFlags |= RoR2.CharacterBody.BodyFlags.IgnoreFallDamage | RoR2.CharacterBody.BodyFlags.ImmuneToExecutes;
 		}
 		
@@ -434,10 +443,11 @@ namespace BackupSquad
 				float radius = 1f;
 				int stryker = 0;
 				LayerIndex felon = LayerIndex.world;
-				// Landing is detected by any world collider within one unit of the transform.
+				// Landing is detected by any world collider within one unit of the transform while
+				// the body is not rising, so the ground left at launch does not count.
 				stryker = Physics.OverlapSphere(position9, radius, felon.mask).Length;
 
-				if (stryker != 0)
+				if (stryker != 0 && base.characterMotor.velocity.y <= 0)
                 {
 					hasLanded = true;
 				}
@@ -472,9 +482,8 @@ namespace BackupSquad
 
 
 
-			// This assigns the flags instead of clearing only the added ones: ImmuneToExecutes
-			// stays, and every other flag, including IgnoreFallDamage, is dropped.
-			base.characterBody.bodyFlags = RoR2.CharacterBody.BodyFlags.ImmuneToExecutes;
+			base.characterBody.bodyFlags = baseFlags;
+			base.characterMotor.walkSpeedPenaltyCoefficient = 1f;
 
 			base.characterBody.isSprinting = false;
 

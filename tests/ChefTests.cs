@@ -41,6 +41,10 @@ namespace BackupSquad.Tests
             Near(hands.FindChild(hands.FindChildIndex("HandR")).position + Vector3.up, cleaver.position);
             Near(aim, cleaver.rotation * Vector3.forward);
             Assert.Equal(new[] { body.damage, 80f }, new[] { cleaver.damage, cleaver.force });
+
+            StepsUntil(() => Slots(body).primary.stock == 1);
+            UseAndFinish(Slots(body).primary);
+            Assert.Same(prefab, Records<FireProjectileInfo>()[1].projectilePrefab);
         }
 
         [Fact]
@@ -109,14 +113,13 @@ namespace BackupSquad.Tests
             Assert.NotEmpty(Records<EffectData>());
             Near(new Vector3(0, 0, 5), body.GetComponent<CharacterMotor>().velocity);
             Near(modelPosition, modelBase.localPosition);
-            Assert.Equal(CharacterBody.BodyFlags.ImmuneToExecutes, body.bodyFlags);
+            Assert.Equal(Prefab("RoR1 Chef").GetComponent<CharacterBody>().bodyFlags, body.bodyFlags);
         }
 
         [Fact]
         public void BoostedGlazeLaunchesAlongTheAimAndEndsOnlyAfterLanding()
         {
             CharacterBody body = Chef(1, true);
-            body.transform.position = new Vector3(0, 3, 0);
             body.inputBank.aimDirection = new Vector3(0, 1, 1);
             Slots(body).utility.ExecuteIfReady();
             StandIn.Step();
@@ -132,7 +135,7 @@ namespace BackupSquad.Tests
             Assert.True(StepsUntil(() => Idle(body)) > 60);
             Assert.True(body.transform.position.y < 1);
             Assert.Equal(forward / 4, body.GetComponent<CharacterMotor>().velocity.z, 3);
-            Assert.Equal(CharacterBody.BodyFlags.ImmuneToExecutes, body.bodyFlags);
+            Assert.Equal(Prefab("RoR1 Chef").GetComponent<CharacterBody>().bodyFlags, body.bodyFlags);
         }
 
         [Fact]
