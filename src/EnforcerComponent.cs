@@ -16,15 +16,20 @@ namespace BackupSquad
 
 		GameObject myShield;
 		Texture texShield;
+		Vector3 baseCameraPos;
 
 		public void Awake()
 		{
 			this.wasShielding = false;
+			// Saved so that lowering the shield can put the camera back.
+			baseCameraPos = GetComponent<CameraTargetParams>().idealLocalCameraPos;
 
-			// The shield is a thin cube on the no-collision layer, so it is visual only.
+			// The shield is a thin cube on the no-collision layer, so it is visual only. It stays
+			// hidden until the shield is raised.
 			myShield = GameObject.CreatePrimitive(PrimitiveType.Cube);
 			myShield.layer = LayerIndex.noCollision.intVal;
 			myShield.transform.localScale = new Vector3(1.75f, 2f, 0.01f);
+			myShield.SetActive(false);
 
 
 			print("Creating texture");
@@ -41,7 +46,7 @@ namespace BackupSquad
 				while (g < 16)
 				{
 					//starting top right, going down, moving on to the next when reached 16 pixels
-					broken.SetPixel(g, Mathf.Abs(n - 15), inand[Random.Range(0, 4)]);
+					broken.SetPixel(g, Mathf.Abs(n - 15), inand[Random.Range(0, inand.Length)]);
 
 					j++;
 					g++;
@@ -78,8 +83,8 @@ namespace BackupSquad
 		{
 			if (isShielding)
 			{
-				// While shielding, the camera moves to a closer over-the-shoulder spot. Nothing
-				// here restores it afterward.
+				// While shielding, the camera moves to a closer over-the-shoulder spot; FixedUpdate
+				// puts it back when the shield is lowered.
 				GetComponent<CameraTargetParams>().idealLocalCameraPos.x = 2f;
 				GetComponent<CameraTargetParams>().idealLocalCameraPos.y = -1.5f;
 				GetComponent<CameraTargetParams>().idealLocalCameraPos.z = -5f;
@@ -123,9 +128,16 @@ namespace BackupSquad
 				{
 					wasShielding = false;
 					myShield.SetActive(false);
+					GetComponent<CameraTargetParams>().idealLocalCameraPos = baseCameraPos;
 				}
 
 			}
+		}
+
+		public void OnDestroy()
+		{
+			// The shield cube is not a child of the body, so it goes with the body here.
+			Destroy(myShield);
 		}
     }
 }

@@ -275,6 +275,7 @@ namespace BackupSquad
     /// </summary>
     public class EnforcerSpecial : BaseState
     {
+		private static GameObject grenadePrefab;
 		private readonly float totalDuration = 0.1f;
 		private float duration;
 		public override void OnEnter()
@@ -289,24 +290,29 @@ namespace BackupSquad
 			duration = totalDuration / this.attackSpeedStat;
 			if (base.isAuthority)
 			{
-				// A new projectile prefab is cloned on every throw, and its settings below are
-				// changed on that clone only.
-				var grenade = Prefabs.InstantiateClone(FireGrenades.projectilePrefab, "Prefabs/Custom/EnforcerGrenade");
+				// The game's grenade prefab is cloned and tuned on the first throw only, so the
+				// settings below change that clone alone; later throws reuse it.
+				var grenade = grenadePrefab;
+				if (!grenade)
+				{
+					grenade = Prefabs.InstantiateClone(FireGrenades.projectilePrefab, "Prefabs/Custom/EnforcerGrenade");
 
-				var DikeGrenade = grenade.GetComponent<ProjectileImpactExplosion>();
-				DikeGrenade.blastDamageCoefficient = 1f;
-				DikeGrenade.blastProcCoefficient = 1f;
-				DikeGrenade.blastRadius = 10;
-				DikeGrenade.destroyOnWorld = true;
-				DikeGrenade.destroyOnEnemy = true;
-				DikeGrenade.falloffModel = BlastAttack.FalloffModel.None;
-				DikeGrenade.impactEffect = Resources.Load<GameObject>("prefabs/effects/impacteffects/newtlandingimpact");
-				DikeGrenade.bonusBlastForce = new Vector3(0, 100, 0);
+					var DikeGrenade = grenade.GetComponent<ProjectileImpactExplosion>();
+					DikeGrenade.blastDamageCoefficient = 1f;
+					DikeGrenade.blastProcCoefficient = 1f;
+					DikeGrenade.blastRadius = 10;
+					DikeGrenade.destroyOnWorld = true;
+					DikeGrenade.destroyOnEnemy = true;
+					DikeGrenade.falloffModel = BlastAttack.FalloffModel.None;
+					DikeGrenade.impactEffect = Resources.Load<GameObject>("prefabs/effects/impacteffects/newtlandingimpact");
+					DikeGrenade.bonusBlastForce = new Vector3(0, 100, 0);
 
 
 
-				// The flags are combined so the impact both stuns and counts as area damage.
-				grenade.GetComponent<ProjectileDamage>().damageType = DamageType.Stun1s | DamageType.AOE;
+					// The flags are combined so the impact both stuns and counts as area damage.
+					grenade.GetComponent<ProjectileDamage>().damageType = DamageType.Stun1s | DamageType.AOE;
+					grenadePrefab = grenade;
+				}
 				var modelLocator = this.GetComponent<ModelLocator>();
 				var muzzleIndex = 0;
 				// If the model or the child locator is missing, the grenade launches from the core

@@ -23,7 +23,9 @@ namespace UnityEngine
                 c.gameObject.components.Remove(c);
             else if (o is GameObject g)
             {
-                GameObject.live.Remove(g);
+                // A live object's behaviours get OnDestroy, as Unity does.
+                if (GameObject.live.Remove(g))
+                    g.components.ForEach(gc => gc.Send("OnDestroy"));
                 foreach (Transform child in g.transform.children.ToArray())
                     DestroyImmediate(child.gameObject);
             }

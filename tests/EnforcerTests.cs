@@ -115,6 +115,9 @@ namespace BackupSquad.Tests
             Near(aim, grenade.rotation * Vector3.forward);
             Assert.Equal(new[] { 2.5f * body.damage, 200f, 80f }, new[] { grenade.damage, grenade.force, grenade.speedOverride });
             Assert.Equal(DamageColorIndex.Bleed, grenade.damageColorIndex);
+            StepsUntil(() => Slots(body).utility.stock == 1);
+            UseAndFinish(Slots(body).utility);
+            Assert.Same(grenade.projectilePrefab, Records<FireProjectileInfo>()[1].projectilePrefab);
 
             Assert.Equal(4f, FireGrenades.projectilePrefab.GetComponent<ProjectileImpactExplosion>().blastRadius);
             Assert.Equal(DamageType.Generic, FireGrenades.projectilePrefab.GetComponent<ProjectileDamage>().damageType);
@@ -157,7 +160,7 @@ namespace BackupSquad.Tests
             CharacterBody body = Enforcer();
             body.transform.position = new Vector3(3, 0, 0);
             GameObject cube = body.GetComponent<EnforcerComponent>().GetFieldValue<GameObject>("myShield");
-            Assert.True(cube.activeSelf);
+            Assert.False(cube.activeSelf);
             Assert.Equal(LayerIndex.noCollision.intVal, cube.layer);
             Assert.Equal(0.01f, cube.transform.localScale.z);
             Material material = cube.GetComponent<MeshRenderer>().material;
@@ -168,19 +171,27 @@ namespace BackupSquad.Tests
             AnimateShaderAlpha alpha = cube.GetComponent<AnimateShaderAlpha>();
             Assert.Equal(new[] { 0f, 0.3f, 1000f, 0.7f, 100f, 1000f }, new[] { alpha.alphaCurve.keys[0].time, alpha.alphaCurve.keys[0].value, alpha.alphaCurve.keys[1].time, alpha.alphaCurve.keys[1].value, alpha.time, alpha.timeMax });
 
+            CameraTargetParams camera = body.GetComponent<CameraTargetParams>();
+            Vector3 cameraPos = camera.idealLocalCameraPos;
             body.inputBank.aimDirection = new Vector3(1, 0.4f, 0);
             UseAndFinish(Slots(body).special);
+            Assert.True(cube.activeSelf);
             Vector3 forward = body.GetComponent<CharacterDirection>().forward;
             Near(new Vector3(body.inputBank.GetAimRay().direction.x, 0, 0), forward);
             Near(body.transform.position + forward * 1.5f + Vector3.up * 0.75f, cube.transform.position);
             Near(forward.normalized, cube.transform.rotation * Vector3.forward);
-            Near(new Vector3(2, -1.5f, -5), body.GetComponent<CameraTargetParams>().idealLocalCameraPos);
+            Near(new Vector3(2, -1.5f, -5), camera.idealLocalCameraPos);
             Vector2 offset = material.mainTextureOffset;
             StandIn.Step();
             Assert.NotEqual(offset, material.mainTextureOffset);
 
             UseAndFinish(Slots(body).special);
             Assert.False(cube.activeSelf);
+            Near(cameraPos, camera.idealLocalCameraPos);
+
+            UnityEngine.Object.Destroy(body.gameObject);
+            StandIn.Step(2);
+            Assert.False((bool)cube);
         }
     }
 }
