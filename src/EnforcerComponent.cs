@@ -33,44 +33,42 @@ namespace BackupSquad
 
 
 			print("Creating texture");
-			Color32[] inand = { Color.clear, new Color(.35f, .7f, 1f, 0.1f), new Color(.4f, .8f, 1f, 0.2f), new Color(.45f, .9f, 1, 0.3f), new Color(.5f, 1f, 1f, 0.4f) };
-			Texture2D broken = new Texture2D(16, 16, TextureFormat.ARGB32, mipChain:true);
-			broken.filterMode = FilterMode.Trilinear;
-			broken.wrapMode = TextureWrapMode.Repeat;
-			int g = 0;
-			int n = 0;
-			int j = 0;
-			while(n < 16)
+			Color32[] shieldColors = { Color.clear, new Color(.35f, .7f, 1f, 0.1f), new Color(.4f, .8f, 1f, 0.2f), new Color(.45f, .9f, 1, 0.3f), new Color(.5f, 1f, 1f, 0.4f) };
+			Texture2D shieldTexture = new Texture2D(16, 16, TextureFormat.ARGB32, mipChain:true);
+			shieldTexture.filterMode = FilterMode.Trilinear;
+			shieldTexture.wrapMode = TextureWrapMode.Repeat;
+			int x = 0;
+			int y = 0;
+			while(y < 16)
             {
-				g = 0;
-				while (g < 16)
+				x = 0;
+				while (x < 16)
 				{
-					//starting top right, going down, moving on to the next when reached 16 pixels
-					broken.SetPixel(g, Mathf.Abs(n - 15), inand[Random.Range(0, inand.Length)]);
+					//starting top left, going right, moving down a row when reached 16 pixels
+					shieldTexture.SetPixel(x, Mathf.Abs(y - 15), shieldColors[Random.Range(0, shieldColors.Length)]);
 
-					j++;
-					g++;
+					x++;
 				}
-				n++;
+				y++;
             }
-			broken.Apply();
+			shieldTexture.Apply();
 
-			texShield = broken;
+			texShield = shieldTexture;
 
 			print("Texture created, applying...");
 			
 			myShield.GetComponent<MeshRenderer>().material.SetTexture("MyShieldTexture", texShield);
 			myShield.GetComponent<MeshRenderer>().material.mainTexture = texShield;
 
-			AnimateShaderAlpha godotAlpha = myShield.AddComponent<AnimateShaderAlpha>();
+			AnimateShaderAlpha shieldAlpha = myShield.AddComponent<AnimateShaderAlpha>();
 
 			// Alpha rises linearly from 0.3 to 0.7 over 1000 time units, and the animation starts
 			// at 100.
-			godotAlpha.alphaCurve = AnimationCurve.Linear(0, .3f, 1000, .7f);
-			godotAlpha.destroyOnEnd = false;
-			godotAlpha.disableOnEnd = false;
-			godotAlpha.time = 100;
-			godotAlpha.timeMax = 1000;
+			shieldAlpha.alphaCurve = AnimationCurve.Linear(0, .3f, 1000, .7f);
+			shieldAlpha.destroyOnEnd = false;
+			shieldAlpha.disableOnEnd = false;
+			shieldAlpha.time = 100;
+			shieldAlpha.timeMax = 1000;
 			print("Somehow this part of the code worked????");
 
 
