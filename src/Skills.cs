@@ -65,11 +65,9 @@ namespace BackupSquad
 			}
 			
 			base.PlayAnimation("Grapple", "FireHookIntro");
-			// This value is computed but never read; the state timing uses duration alone.
-			float num2 = Mathf.Max(duration, 0.2f);
 			Util.PlaySound(FireLightsOut.attackSoundString, base.gameObject);
-			float num3 = 2f;
-			base.AddRecoil(-3f * num3, -4f * num3, -0.5f * num3, 0.5f * num3);
+			float recoilScale = 2f;
+			base.AddRecoil(-3f * recoilScale, -4f * recoilScale, -0.5f * recoilScale, 0.5f * recoilScale);
 		}
 
         public override void FixedUpdate()
@@ -110,10 +108,10 @@ namespace BackupSquad
 			// the lunge follows the current facing, which Update keeps on the aim anyway.
 			if (!GetComponent<EnforcerComponent>().isShielding)
 			{
-				Vector3 val = base.GetAimRay().direction;
-				val.y = 0f;
-				val = val.normalized;
-				base.characterDirection.forward = val;
+				Vector3 aimDirection = base.GetAimRay().direction;
+				aimDirection.y = 0f;
+				aimDirection = aimDirection.normalized;
+				base.characterDirection.forward = aimDirection;
 			}
 			// Added to the existing velocity rather than replacing it, so the current momentum
 			// carries into the lunge.
@@ -227,14 +225,14 @@ namespace BackupSquad
 				base.PlayCrossfade("Gesture, Additive", "ChargePunchIntro", "ChargePunchIntro.playbackRate", this.duration, 0.1f);
 				base.PlayCrossfade("Gesture, Override", "ChargePunchIntro", "ChargePunchIntro.playbackRate", this.duration, 0.1f);
 
-				EffectData effectData2 = new EffectData
+				EffectData effectData = new EffectData
 				{
 					rotation = Quaternion.identity,
 					scale = 1f,
 					origin = this.characterBody.footPosition
 				};
 
-				EffectManager.SpawnEffect(Resources.Load<GameObject>("prefabs/effects/impacteffects/beetleguardsunderpop"), effectData2, true);
+				EffectManager.SpawnEffect(Resources.Load<GameObject>("prefabs/effects/impacteffects/beetleguardsunderpop"), effectData, true);
 			}
 			else
             {
@@ -297,15 +295,15 @@ namespace BackupSquad
 				{
 					grenade = Prefabs.InstantiateClone(FireGrenades.projectilePrefab, "Prefabs/Custom/EnforcerGrenade");
 
-					var DikeGrenade = grenade.GetComponent<ProjectileImpactExplosion>();
-					DikeGrenade.blastDamageCoefficient = 1f;
-					DikeGrenade.blastProcCoefficient = 1f;
-					DikeGrenade.blastRadius = 10;
-					DikeGrenade.destroyOnWorld = true;
-					DikeGrenade.destroyOnEnemy = true;
-					DikeGrenade.falloffModel = BlastAttack.FalloffModel.None;
-					DikeGrenade.impactEffect = Resources.Load<GameObject>("prefabs/effects/impacteffects/newtlandingimpact");
-					DikeGrenade.bonusBlastForce = new Vector3(0, 100, 0);
+					var grenadeExplosion = grenade.GetComponent<ProjectileImpactExplosion>();
+					grenadeExplosion.blastDamageCoefficient = 1f;
+					grenadeExplosion.blastProcCoefficient = 1f;
+					grenadeExplosion.blastRadius = 10;
+					grenadeExplosion.destroyOnWorld = true;
+					grenadeExplosion.destroyOnEnemy = true;
+					grenadeExplosion.falloffModel = BlastAttack.FalloffModel.None;
+					grenadeExplosion.impactEffect = Resources.Load<GameObject>("prefabs/effects/impacteffects/newtlandingimpact");
+					grenadeExplosion.bonusBlastForce = new Vector3(0, 100, 0);
 
 
 
