@@ -111,13 +111,13 @@ namespace BackupSquad
 					GetComponent<ChefComponent>().isBoosted = false;
 
 
-					float ladlewerks = 0;
-					while (ladlewerks < 9)
+					float cleaverIndex = 0;
+					while (cleaverIndex < 9)
                     {
-						float award = (2f * Mathf.PI);
+						float fullCircle = (2f * Mathf.PI);
 						// Nine directions evenly spaced on the horizontal circle, 40 degrees
-						// apart: i = 0 points along +x, and i = 2 is at 80 degrees.
-						Vector3 direction = new Vector3(Mathf.Cos(ladlewerks / 9 * award), 0, Mathf.Sin(ladlewerks / 9 * award));
+						// apart: cleaverIndex 0 points along +x, and 2 is at 80 degrees.
+						Vector3 direction = new Vector3(Mathf.Cos(cleaverIndex / 9 * fullCircle), 0, Mathf.Sin(cleaverIndex / 9 * fullCircle));
 						FireProjectileInfo projectileInfo = new FireProjectileInfo
 						{
 							projectilePrefab = sawmerang,
@@ -132,7 +132,7 @@ namespace BackupSquad
 						};
 						ProjectileManager.instance.FireProjectile(projectileInfo);
 
-						ladlewerks++;
+						cleaverIndex++;
 
 					}
 				}
@@ -196,7 +196,7 @@ namespace BackupSquad
 
 				if (!GetComponent<ChefComponent>().isBoosted)
 				{
-					float kogakis = 2.6f;
+					float damageCoefficient = 2.6f;
 					
 					GameObject effect = Resources.Load<GameObject>("prefabs/effects/impacteffects/igniteexplosionvfx");
 
@@ -205,7 +205,7 @@ namespace BackupSquad
 						attacker = base.gameObject,
 						inflictor = base.gameObject,
 						teamIndex = base.GetTeam(),
-						baseDamage = base.damageStat * kogakis,
+						baseDamage = base.damageStat * damageCoefficient,
 						baseForce = 0f,
 						bonusForce = base.characterDirection.forward * 5000f,
 						crit = Util.CheckRoll(this.critStat, 0f, null),
@@ -226,7 +226,7 @@ namespace BackupSquad
 
 				else
                 {
-					float ellensier = 4.2f;
+					float damageCoefficient = 4.2f;
 					
 					GameObject effect = Resources.Load<GameObject>("prefabs/effects/impacteffects/igniteexplosionvfx");
 
@@ -239,7 +239,7 @@ namespace BackupSquad
 						attacker = base.gameObject,
 						inflictor = base.gameObject,
 						teamIndex = base.GetTeam(),
-						baseDamage = base.damageStat * ellensier,
+						baseDamage = base.damageStat * damageCoefficient,
 						baseForce = 2000f,
 						bonusForce = Vector3.up * 3000f,
 						crit = Util.CheckRoll(this.critStat, 0f, null),
@@ -254,11 +254,11 @@ namespace BackupSquad
 
 					EffectManager.SimpleEffect(effect, base.characterBody.corePosition, Quaternion.identity, true);
 
-					int hunter = 0;
+					int effectCount = 0;
 					// Eight extra effects at random points within 12 units, for visuals only.
-					while (hunter < 8)
+					while (effectCount < 8)
                     {
-						hunter++;
+						effectCount++;
 						EffectManager.SimpleEffect(effect, base.characterBody.corePosition + Random.insideUnitSphere * 12, Quaternion.identity, true);
 					}
 
@@ -281,14 +281,14 @@ namespace BackupSquad
     /// </summary>
     public class ChefUtility : BaseState
     {
-		private float mySpeed;
+		private float speedCoefficient;
 		private int timer;
 		private int blastTimer;
 		private float duration;
 		private bool hasLanded;
 		private bool wasBoosted;
-		private Vector3 baseTransform;
-		private Vector3 newTransform;
+		private Vector3 baseModelPosition;
+		private Vector3 bobOffset;
 		private RoR2.CharacterBody.BodyFlags baseFlags;
 		public override void OnEnter()
         {
@@ -299,13 +299,13 @@ namespace BackupSquad
 			
 			
 			// The model's local position is saved so OnExit can undo the bobbing offset.
-			baseTransform = GetComponent<ModelLocator>().modelBaseTransform.gameObject.transform.localPosition;
-			newTransform = Vector3.zero;
+			baseModelPosition = GetComponent<ModelLocator>().modelBaseTransform.gameObject.transform.localPosition;
+			bobOffset = Vector3.zero;
 			Util.PlayAttackSpeedSound(Recover.beginMulchSoundString, this.gameObject, 2);
 
 			if (!GetComponent<ChefComponent>().isBoosted)
             {
-				mySpeed = 4;
+				speedCoefficient = 4;
 				wasBoosted = false;
 				duration = 1f / attackSpeedStat;
             }
@@ -341,10 +341,10 @@ namespace BackupSquad
 
 				
 
-				int hunter = 0;
-				while (hunter < 8)
+				int effectCount = 0;
+				while (effectCount < 8)
 				{
-					hunter++;
+					effectCount++;
 					EffectManager.SimpleEffect(effect, base.characterBody.corePosition + Random.insideUnitSphere * 6, Quaternion.identity, true);
 				}
 
@@ -417,37 +417,33 @@ namespace BackupSquad
 
 					// The bob follows half a sine wave, from 0 up to 1 and back to 0 over the
 					// duration.
-					newTransform.y = Mathf.Sin((((base.fixedAge / this.duration)) * 180f * Mathf.Deg2Rad));
+					bobOffset.y = Mathf.Sin((((base.fixedAge / this.duration)) * 180f * Mathf.Deg2Rad));
 
 
-					this.GetComponent<ModelLocator>().modelBaseTransform.gameObject.transform.localPosition = baseTransform + newTransform;
+					this.GetComponent<ModelLocator>().modelBaseTransform.gameObject.transform.localPosition = baseModelPosition + bobOffset;
 
 					// A zero penalty coefficient keeps walk penalties from slowing the roll.
 					base.characterMotor.walkSpeedPenaltyCoefficient = 0f;
-					Vector3 kingsRoad = base.characterDirection.forward * (this.mySpeed * this.moveSpeedStat);
+					Vector3 driveVelocity = base.characterDirection.forward * (this.speedCoefficient * this.moveSpeedStat);
 
-					Vector3 icut = this.characterMotor.velocity;
+					Vector3 oldVelocity = this.characterMotor.velocity;
 					// Horizontal speed is fixed to the facing direction times 4 times move speed;
 					// vertical speed is kept, so gravity still applies.
 					this.characterMotor.velocity = new Vector3
 					{
-						x = kingsRoad.x,
-						y = icut.y,
-						z = kingsRoad.z
+						x = driveVelocity.x,
+						y = oldVelocity.y,
+						z = driveVelocity.z
 					};
 				}
             }
 			else
             {
-				Vector3 position9 = this.transform.position;
-				float radius = 1f;
-				int stryker = 0;
-				LayerIndex felon = LayerIndex.world;
 				// Landing is detected by any world collider within one unit of the transform while
 				// the body is not rising, so the ground left at launch does not count.
-				stryker = Physics.OverlapSphere(position9, radius, felon.mask).Length;
+				int worldColliderCount = Physics.OverlapSphere(this.transform.position, 1f, LayerIndex.world.mask).Length;
 
-				if (stryker != 0 && base.characterMotor.velocity.y <= 0)
+				if (worldColliderCount != 0 && base.characterMotor.velocity.y <= 0)
                 {
 					hasLanded = true;
 				}
@@ -474,7 +470,7 @@ namespace BackupSquad
 
         public override void OnExit()
         {
-			this.GetComponent<ModelLocator>().modelBaseTransform.gameObject.transform.localPosition = baseTransform;
+			this.GetComponent<ModelLocator>().modelBaseTransform.gameObject.transform.localPosition = baseModelPosition;
 
 			Util.PlayAttackSpeedSound(Recover.stopMulchSoundString, this.gameObject, 2);
 
