@@ -59,11 +59,11 @@ namespace BackupSquad
                     {
                         
 
-                        GameObject gameObject = Resources.Load<GameObject>("prefabs/projectiles/beetlequeenacid");
+                        GameObject acidPrefab = Resources.Load<GameObject>("prefabs/projectiles/beetlequeenacid");
                         
                         FireProjectileInfo fireProjectileInfo = new FireProjectileInfo
                         {
-                            projectilePrefab = gameObject,
+                            projectilePrefab = acidPrefab,
                             crit = base.GetComponent<CharacterBody>().RollCrit(),
                             force = 0f,
                             damage = base.GetComponent<CharacterBody>().damage * 0.9f,
