@@ -165,8 +165,6 @@ namespace BackupSquad
 
             #endregion material texture
 
-            var portrait = texture;
-
             CharacterBody body = myEnforcer.GetComponent<CharacterBody>();
             body.baseDamage = 12;
             // Per-level gains are derived from the base values. For example, 12 * 0.2 gives +2.4
@@ -197,7 +195,7 @@ namespace BackupSquad
             body.preferredPodPrefab = Resources.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody").GetComponent<CharacterBody>().preferredPodPrefab;
 
             body.baseNameToken = "Enforcer";
-            body.portraitIcon = portrait;
+            body.portraitIcon = texture;
 
             // This hook zeroes the surprise emote's duration for player-controlled bodies after
             // the original OnEnter has run. An identical hook is added again for the Chef, so both
@@ -304,10 +302,10 @@ namespace BackupSquad
 
             // The rect runs from row 16 down by 16 rows rather than from 0 up. The pivot (8, 8) is
             // the icon centre, and 16 pixels per unit makes the icon one world unit wide.
-            Sprite snotSprite = Sprite.Create(happyTestIcon, new Rect(0, 16, 16, -16), new Vector2(8, 8), 16);
+            Sprite happySprite = Sprite.Create(happyTestIcon, new Rect(0, 16, 16, -16), new Vector2(8, 8), 16);
             Sprite angerSprite = Sprite.Create(angerTestIcon, new Rect(0, 16, 16, -16), new Vector2(8, 8), 16);
             Sprite altSprite = Sprite.Create(altTestIcon, new Rect(0, 16, 16, -16), new Vector2(8, 8), 16);
-            Sprite shadowClone = Sprite.Create(transAngerTestIcon, new Rect(0, 16, 16, -16), new Vector2(8, 8), 16);
+            Sprite transAngerSprite = Sprite.Create(transAngerTestIcon, new Rect(0, 16, 16, -16), new Vector2(8, 8), 16);
 
             SkillDef enforcerPrimary = ScriptableObject.CreateInstance<SkillDef>();
             enforcerPrimary.activationState = new EntityStates.SerializableEntityStateType(typeof(EnforcerPrimary));
@@ -330,7 +328,7 @@ namespace BackupSquad
             enforcerPrimary.skillDescriptionToken = "Fire a short range blast for <style=cIsDamage>160% damage</style>, hitting all enemies.";
             enforcerPrimary.skillName = "ENFORCER_PRIMARY";
             enforcerPrimary.skillNameToken = "Riot Shotgun";
-            enforcerPrimary.icon = snotSprite;
+            enforcerPrimary.icon = happySprite;
 
             SkillDef enforcerSecondary = ScriptableObject.CreateInstance<SkillDef>();
             enforcerSecondary.activationState = new EntityStates.SerializableEntityStateType(typeof(EnforcerSecondary));
@@ -395,7 +393,7 @@ namespace BackupSquad
             enforcerSpecial.skillDescriptionToken = "Launch a <style=cIsDamage>stun grenade, stunning enemies</style> in a huge radius for <style=cIsDamage>250% damage.</style>";
             enforcerSpecial.skillName = "ENFORCER_SPECIAL";
             enforcerSpecial.skillNameToken = "Crowd Control";
-            enforcerSpecial.icon = shadowClone;
+            enforcerSpecial.icon = transAngerSprite;
 
             Loadouts.RegisterSkillDef(enforcerPrimary);
             Loadouts.RegisterSkillDef(enforcerSecondary);
@@ -465,12 +463,10 @@ namespace BackupSquad
             // Any inherited skin controller is removed and a fresh one is added whose only skin is
             // the default built below. Destroy is deferred, so the old component lingers until the
             // end of the frame.
-            if ((bool)(UnityEngine.Object)model.GetComponent<ModelSkinController>())
-                UnityEngine.Object.Destroy((UnityEngine.Object)model.GetComponent<ModelSkinController>());
+            if (model.GetComponent<ModelSkinController>())
+                UnityEngine.Object.Destroy(model.GetComponent<ModelSkinController>());
 
             ModelSkinController modelSkinController = model.AddComponent<ModelSkinController>();
-
-            ChildLocator component = model.GetComponent<ChildLocator>();
 
             SkinnedMeshRenderer characterModelRend = characterModel.GetFieldValue<SkinnedMeshRenderer>("mainSkinnedMeshRenderer");
 
@@ -577,8 +573,6 @@ namespace BackupSquad
 
             #endregion chef material texture
 
-            var chefPortrait = chefTexture;
-
             CharacterBody chefBody = myChef.GetComponent<CharacterBody>();
             chefBody.baseDamage = 12;
             // The Chef uses flat per-level values rather than fractions of the base values. For
@@ -608,7 +602,7 @@ namespace BackupSquad
             chefBody.preferredPodPrefab = Resources.Load<GameObject>("Prefabs/CharacterBodies/ToolbotBody").GetComponent<CharacterBody>().preferredPodPrefab;
 
             chefBody.baseNameToken = "RoR1 Chef";
-            chefBody.portraitIcon = chefPortrait;
+            chefBody.portraitIcon = chefTexture;
 
             On.EntityStates.Emote.SurpriseState.OnEnter += (orig, self) =>
             {
@@ -697,7 +691,7 @@ namespace BackupSquad
             #endregion chef icons
 
             Sprite cleaverSprite = Sprite.Create(chefProudTexture, new Rect(0, 16, 16, -16), new Vector2(8, 8), 16);
-            Sprite sgt = Sprite.Create(chefAltTexture, new Rect(0, 16, 16, -16), new Vector2(8, 8), 16);
+            Sprite searSprite = Sprite.Create(chefAltTexture, new Rect(0, 16, 16, -16), new Vector2(8, 8), 16);
             Sprite glazeIcon = Sprite.Create(chefTransAngerTexture, new Rect(0, 16, 16, -16), new Vector2(8, 8), 16);
             Sprite spatulaSprite = Sprite.Create(chefPanTexture, new Rect(0, 16, 16, -16), new Vector2(8, 8), 16);
 
@@ -741,7 +735,7 @@ namespace BackupSquad
             chefSecondary.skillDescriptionToken = "COOK CUSTOMERS FOR 260% DAMAGE UNTIL GOLDEN BROWN, KNOCKING THEM AWAY.";
             chefSecondary.skillName = "CHEF_SECONDARY";
             chefSecondary.skillNameToken = "SEAR";
-            chefSecondary.icon = sgt;
+            chefSecondary.icon = searSprite;
 
             SkillDef chefUtility = ScriptableObject.CreateInstance<SkillDef>();
             chefUtility.activationState = new EntityStates.SerializableEntityStateType(typeof(ChefUtility));
@@ -833,17 +827,17 @@ namespace BackupSquad
                 {
                     Transform attacker = damageInfo.attacker.transform;
                     Transform body = self.body.transform;
-                    // This is the body's facing direction, normalized so that body.position + a is
-                    // a point one unit ahead.
-                    Vector3 a = self.GetComponent<CharacterDirection>().forward.normalized;
+                    // This is the body's facing direction, normalized so that body.position + facing
+                    // is a point one unit ahead.
+                    Vector3 facing = self.GetComponent<CharacterDirection>().forward.normalized;
 
                     // This projects the attacker's position onto the body's facing line. The hit
                     // is only blocked when the result differs from body.position.
-                    Vector3 vector = RoR2.Util.ClosestPointOnLine(body.position, body.position + a, attacker.position);
+                    Vector3 closestPoint = RoR2.Util.ClosestPointOnLine(body.position, body.position + facing, attacker.position);
 
                     // Only attackers on the Player, Monster or Lunar teams are blocked; other
                     // teams pass through. Each read assumes the attacker has a TeamComponent.
-                    if (vector != body.position && (damageInfo.attacker.GetComponent<TeamComponent>().teamIndex == RoR2.TeamIndex.Player ||
+                    if (closestPoint != body.position && (damageInfo.attacker.GetComponent<TeamComponent>().teamIndex == RoR2.TeamIndex.Player ||
                         damageInfo.attacker.GetComponent<TeamComponent>().teamIndex == RoR2.TeamIndex.Monster || damageInfo.attacker.GetComponent<TeamComponent>().teamIndex == RoR2.TeamIndex.Lunar))
                     {
                         damageInfo.rejected = true;
